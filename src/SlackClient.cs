@@ -12,7 +12,7 @@ namespace valmetra.Standard.Slack
 {
     public class SlackClient
     {
-        public string BaseUrl { get; } = "https://slack.com/api/";
+        public string BaseUrl { get; set; } = "https://slack.com/api/";
         public SlackClient(string botToken)
         {
             BotToken = botToken;

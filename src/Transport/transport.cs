@@ -16,6 +16,27 @@ namespace valmetra.Standard.Slack.Transport
         public List<ChannelItem> channels { get; set; }
     }
 
+    public class ChannelItem
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public bool is_archived { get; set; }
+        public List<string> members { get; set; }
+        public InfoItem topic { get; set; }
+        public InfoItem purpose { get; set; }
+    }
+
+    /// <summary>
+    /// What a caller attaches to a message. ChatPostMessage sends the list as one JSON string.
+    /// </summary>
+    public class MessageAttachement
+    {
+        public string fallback { get; set; }
+        public string title { get; set; }
+        public string text { get; set; }
+        public List<AttachementField> fields { get; set; }
+    }
+
 
     public class AttachmentResponseItem
     {
@@ -41,6 +62,15 @@ namespace valmetra.Standard.Slack.Transport
         public MessageResponseItem message { get; set; }
     }
 
+    public class MessageResponseItem
+    {
+        public string type { get; set; }
+        public string user { get; set; }
+        public string text { get; set; }
+        public string ts { get; set; }
+        public List<AttachmentResponseItem> attachments { get; set; }
+    }
+
 
     public class InfoItem
     {
@@ -52,5 +82,12 @@ namespace valmetra.Standard.Slack.Transport
     public class UserListResponse : BaseResponse
     {
         public List<UserInfo> members { get; set; }
+    }
+
+    public class UserInfo
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public string real_name { get; set; }
     }
 }
