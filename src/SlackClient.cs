@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Web;
@@ -27,11 +28,11 @@ namespace valmetra.Standard.Slack
             // never reach the query. A null or empty list adds nothing. Values are URL-encoded but
             // keys are not, e.g. text "a b" becomes "&text=a+b".
             var queryParams = !(parameter == null || !parameter.Any())
-                ? "&" + string.Join("&", parameter.Where(x => x.Value != null).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray())
+                ? "?" + string.Join("&", parameter.Where(x => x.Value != null).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray())
                 : "";
-            // The token comes first so that every further parameter can start with "&".
-            var uri = BaseUrl + methodName + "?token=" + BotToken + queryParams;
-            var response = await _client.SendAsync(new HttpRequestMessage(HttpMethod.Get, uri));
+            // The token goes in the Authorization header, so it stays out of URLs that logs and proxies keep.
+            var uri = BaseUrl + methodName + queryParams;
+            var response = await _client.SendAsync(new HttpRequestMessage(HttpMethod.Get, uri) { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", BotToken) } });
             // Only status 200 counts as success. Any other status throws SlackClientException
             // carrying the status code and raw body.
             if (response.StatusCode == HttpStatusCode.OK)
@@ -104,6 +105,8 @@ namespace valmetra.Standard.Slack
                 new KeyValuePair<string, string>("icon_url",icon_url),
                 new KeyValuePair<string, string>("link_names",link_names.ToString()),
                 new KeyValuePair<string, string>("thread_ts",thread_ts),
+                new KeyValuePair<string, string>("unfurl_links",unfurl_links.ToString()),
+                new KeyValuePair<string, string>("unfurl_media",unfurl_media.ToString()),
                 new KeyValuePair<string, string>("username",username)
             };
             // Attachments are sent as one JSON string from Newtonsoft. When the list is null, the

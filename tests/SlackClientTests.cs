@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using SlackApi;
 using valmetra.Standard.Slack.Transport;
 using Xunit;
@@ -59,6 +60,22 @@ namespace valmetra.Standard.Slack.Tests
             Assert.Equal("a b & c=d", response.message.text);
             Assert.Equal(new[] { "first", "second" }, response.message.attachments.Select(a => a.text));
             Assert.Equal(new[] { 1, 2 }, response.message.attachments.Select(a => a.id));
+        }
+
+        [Fact]
+        public async Task ChatPostMessage_sends_the_unfurl_options_and_the_token_outside_the_url()
+        {
+            string seen = null;
+            var recorder = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            recorder.Run(context =>
+            {
+                seen = context.Request.QueryString + " " + context.Request.Headers.Authorization;
+                return context.Response.WriteAsync("{\"ok\":true}");
+            });
+            await recorder.StartAsync();
+            await new SlackClient("xoxb-local-test-token") { BaseUrl = recorder.Urls.First() + "/" }.ChatPostMessage("general", "hi", unfurl_links: false, unfurl_media: true);
+            await recorder.StopAsync();
+            Assert.Equal("?channel=general&text=hi&as_user=True&link_names=True&unfurl_links=False&unfurl_media=True Bearer xoxb-local-test-token", seen);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace SlackApi
             var path = request.Path.Value;
             var method = path.StartsWith("/api/") ? path.Substring(5) : null;
             if (method is not ("users.list" or "channels.list" or "chat.postMessage")) return Fail("unknown_method");
-            if (query["token"] != (string)workspace["token"]) return Fail("invalid_auth");
+            if (request.Headers.Authorization != "Bearer " + (string)workspace["token"]) return Fail("invalid_auth");
             if (method == "users.list") return new JsonObject { ["ok"] = true, ["members"] = workspace["users"].DeepClone() };
             var channels = workspace["channels"].AsArray();
             if (method == "channels.list")
