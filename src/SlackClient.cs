@@ -116,8 +116,7 @@ namespace valmetra.Standard.Slack
             var slackResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<BaseResponse>(call);
             if (slackResponse.ok)
             {
-                var callResult = Newtonsoft.Json.JsonConvert.DeserializeObject<ChatPostMessageResponse>(call);
-                return callResult;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<ChatPostMessageResponse>(call);
             }
             else
             {
