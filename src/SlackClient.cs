@@ -27,8 +27,8 @@ namespace valmetra.Standard.Slack
             // Pairs with a null value are dropped, so unset optional strings such as icon_url
             // never reach the query. A null or empty list adds nothing. Values are URL-encoded but
             // keys are not, e.g. text "a b" becomes "&text=a+b".
-            var queryParams = !(parameter == null || !parameter.Any())
-                ? "?" + string.Join("&", parameter.Where(x => x.Value != null).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray())
+            var queryParams = parameter != null && parameter.Any()
+                ? "?" + string.Join("&", parameter.Where(x => x.Value != null).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)))
                 : "";
             // The token goes in the Authorization header, so it stays out of URLs that logs and proxies keep.
             var uri = BaseUrl + methodName + queryParams;
